@@ -47,9 +47,12 @@ namespace Emulator
             PhoneApplicationService.Current.OnLaunching();
             XElement task = XDocument.Load("Properties/WMAppManifest.xml").Descendants().First(e => e.Name.LocalName == "DefaultTask");
             App.RootFrame.Navigate(new Uri("/" + (string)task.Attribute("NavigationPage"), UriKind.Relative));
-            Dispatcher.Current.Run(null);
+            Wait(5, true);
             Print();
         }
+
+        // Lets the app run for the seconds given, with idle at most until nothing is left to do.
+        public void Wait(double seconds, bool idle) => Dispatcher.Current.Run(DateTime.Now.AddSeconds(seconds), idle);
 
         MessageBoxResult Ask(string text, string caption, MessageBoxButton button)
         {
@@ -89,7 +92,7 @@ namespace Emulator
                         Close();
                     break;
                 case "wait":
-                    Dispatcher.Current.Run(DateTime.Now.AddSeconds(double.Parse(words[1])));
+                    Wait(double.Parse(words[1]), false);
                     break;
                 case "quit":
                     Close();
@@ -100,7 +103,8 @@ namespace Emulator
             }
             if (Closed)
                 return;
-            Dispatcher.Current.Run(null);
+            // A test may still be running after five seconds: the page is printed as it is then.
+            Wait(5, true);
             Print();
         }
 

@@ -62,9 +62,9 @@ namespace System.Windows.Threading
                 return timers.Contains(timer);
         }
 
-        // Runs the queued work and the timers that fall due until the time given, or without one
-        // until nothing is queued and no asynchronous operation is outstanding.
-        internal void Run(DateTime? until)
+        // Runs the queued work and the timers that fall due until the time given, or with idle,
+        // sooner once nothing is queued and no asynchronous operation is outstanding.
+        internal void Run(DateTime until, bool idle)
         {
             while (true)
             {
@@ -80,7 +80,7 @@ namespace System.Windows.Threading
                         }
                     if (queue.Count > 0)
                         next = queue.Dequeue();
-                    else if (until == null ? operations == 0 : now >= until)
+                    else if (now >= until || idle && operations == 0)
                         return;
                     else
                         Monitor.Wait(queue, 10);

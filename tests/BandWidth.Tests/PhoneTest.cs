@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Net;
+using System.Text;
+using System.Threading;
 using Emulator;
 using Xunit;
 
@@ -38,6 +41,39 @@ namespace BandWidth.Tests
         }
 
         protected static MainPage Main(Phone phone) => (MainPage)phone.Page;
+
+        // The test server of Servers.xml, on this machine, for all tests; what it was asked, a line a request.
+        protected static readonly StringWriter Requests = new StringWriter();
+
+        static PhoneTest() => SpeedTestServer.Server.Start(8080, TextWriter.Synchronized(Requests));
+
+        // A server of the test's own in place of the test server's city folder: answers latency.txt,
+        // and the rest with the body given after the delay given (never, with Timeout.Infinite).
+        protected static HttpListener Serve(string folder, byte[] body, int delay)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:8080/" + folder + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (HttpListenerException) { return; }
+                    byte[] answer = context.Request.Url.AbsolutePath.EndsWith("latency.txt") ? Encoding.ASCII.GetBytes("ok") : body;
+                    if (answer != body || delay != Timeout.Infinite)
+                        new Thread(() =>
+                        {
+                            Thread.Sleep(answer == body ? delay : 0);
+                            context.Response.ContentLength64 = answer.Length;
+                            context.Response.OutputStream.Write(answer);
+                            context.Response.Close();
+                        }).Start();
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
 
         public void Dispose()
         {

@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace BandWidth.Tests
+{
+    public class SpeedTestTests : PhoneTest
+    {
+        [Fact]
+        public void TestAgainstDallasShowsTheFiguresAndSavesTheResultNewestFirst()
+        {
+            var phone = Start(false, false);
+            phone.Run("pick listPickerNOGPS 1");
+            phone.Run("tap button1");
+
+            MainPage page = Main(phone);
+            Assert.Equal("Results", page.txtStatus.Text);
+            Assert.True(double.Parse(page.txtDownload.Text) > 0 && double.Parse(page.txtUpload.Text) > 0, Output.ToString());
+            Assert.True(page.button1.IsEnabled);
+            History result = HistoryList.GetHistory().Single();
+            Assert.Equal("Dallas, TX - USA", result.Server);
+            Assert.Equal("WiFi", result.Networktype);
+            Assert.True(result.DownloadSpeed > 0 && result.UploadSpeed > 0);
+            Assert.Contains("GET /dallas/latency.txt", Requests.ToString());
+            Assert.Equal(4, Requests.ToString().Split("GET /dallas/random750x750.jpg").Length - 1);
+            Assert.Equal(5, Requests.ToString().Split("POST /dallas/upload.php").Length - 1);
+            Assert.Contains(" - 0 Dallas, TX - USA D: ", Output.ToString());
+
+            Environment.SetEnvironmentVariable("PHONE_NETWORK", "cellular:Contoso");
+            phone.Run("tap button1");
+
+            Assert.Equal(new[] { "Contoso", "WiFi" }, HistoryList.GetHistory().Select(h => h.Networktype));
+        }
+
+        [Fact]
+        public void WithoutNetworkTheNoticeIsShownAndNoTestRuns()
+        {
+            Environment.SetEnvironmentVariable("PHONE_NETWORK", "none");
+            var phone = Start(false, false);
+            int asked = Requests.ToString().Length;
+
+            phone.Run("tap button1");
+
+            Assert.Contains("No network connectivity was detected", Output.ToString());
+            Assert.Equal(asked, Requests.ToString().Length);
+            Assert.Empty(HistoryList.GetHistory());
+        }
+
+        [Fact]
+        public void CancelReturnsToReadyWithTheFiguresZeroed()
+        {
+            using var server = Serve("chicago", new byte[0], Timeout.Infinite);
+            var phone = Start(false, false);
+            phone.Run("tap button1");
+            MainPage page = Main(phone);
+            Assert.Equal("DOWNLOADING..", page.txtStatus.Text);
+            Assert.False(page.button1.IsEnabled);
+
+            phone.Run("appbar 1");
+
+            Assert.Equal("Ready", page.txtStatus.Text);
+            Assert.Equal("0", page.txtLatency.Text);
+            Assert.True(page.button1.IsEnabled && page.GpsToggle.IsEnabled);
+            Assert.Empty(HistoryList.GetHistory());
+        }
+
+        [Fact]
+        public void ServerAnsweringUnder1000BytesGivesServerError()
+        {
+            using var server = Serve("chicago", Encoding.ASCII.GetBytes("error page"), 200);
+            var phone = Start(false, false);
+
+            phone.Run("tap button1");
+
+            MainPage page = Main(phone);
+            Assert.Equal("Server Error..", page.txtStatus.Text);
+            Assert.True(page.button1.IsEnabled);
+            Assert.Empty(HistoryList.GetHistory());
+        }
+
+        [Fact]
+        public void ServerThatNeverAnswersTimesOutAfterThirtySeconds()
+        {
+            using var server = Serve("chicago", new byte[0], Timeout.Infinite);
+            var phone = Start(false, false);
+            phone.Run("tap button1");
+            phone.Run("wait 20");
+            Assert.Equal("DOWNLOADING..", Main(phone).txtStatus.Text);
+
+            phone.Run("wait 6");
+
+            Assert.Equal("Server Timeout..", Main(phone).txtStatus.Text);
+            Assert.True(Main(phone).button1.IsEnabled);
+        }
+
+        [Fact]
+        public void LeavingTheAppDuringATestCancelsIt()
+        {
+            using var server = Serve("chicago", new byte[0], Timeout.Infinite);
+            var phone = Start(false, false);
+            phone.Run("tap button1");
+
+            phone.Run("back");
+
+            Assert.True(phone.Closed);
+            Assert.Equal("Ready", Main(phone).txtStatus.Text);
+        }
+    }
+}
