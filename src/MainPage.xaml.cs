@@ -922,6 +922,7 @@ private void MapLogToggle_Checked(object sender, RoutedEventArgs e)
 if (e.OriginalSource != null)
 {
 runmaplog = true;
+userSettings["runmaplog"] = runmaplog;
 
 ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
 b2.IsEnabled = true;
@@ -933,6 +934,7 @@ private void MapLogToggle_Unchecked(object sender, RoutedEventArgs e)
 if (e.OriginalSource != null)
 {
 runmaplog = false;
+userSettings["runmaplog"] = runmaplog;
 
 ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
 b2.IsEnabled = false;
