@@ -29,8 +29,7 @@ namespace BandWidth.Tests
         // Starts the app as the emulator does; answers are the replies to its questions, in order.
         protected Phone Start(params bool[] replies)
         {
-            foreach (bool reply in replies)
-                answers.Enqueue(reply);
+            Answer(replies);
             var phone = new Phone(Output, question =>
             {
                 Questions.Add(question);
@@ -38,6 +37,12 @@ namespace BandWidth.Tests
             });
             phone.Start();
             return phone;
+        }
+
+        protected void Answer(params bool[] replies)
+        {
+            foreach (bool reply in replies)
+                answers.Enqueue(reply);
         }
 
         protected static MainPage Main(Phone phone) => (MainPage)phone.Page;

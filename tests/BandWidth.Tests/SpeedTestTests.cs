@@ -81,18 +81,22 @@ namespace BandWidth.Tests
         }
 
         [Fact]
-        public void ServerThatNeverAnswersTimesOutAfterThirtySeconds()
+        public void ServerThatNeverAnswersTimesOutAfterThirtySecondsAndTheMapControlsComeBack()
         {
             using var server = Serve("chicago", new byte[0], Timeout.Infinite);
-            var phone = Start(false, false);
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", "41.8781,-87.6298");
+            var phone = Start(false, true);
+            phone.Run("tap MapLogToggle");
             phone.Run("tap button1");
-            phone.Run("wait 20");
+            phone.Run("wait 15");
             Assert.Equal("DOWNLOADING..", Main(phone).txtStatus.Text);
 
             phone.Run("wait 6");
 
-            Assert.Equal("Server Timeout..", Main(phone).txtStatus.Text);
-            Assert.True(Main(phone).button1.IsEnabled);
+            MainPage page = Main(phone);
+            Assert.Equal("Server Timeout..", page.txtStatus.Text);
+            Assert.True(page.button1.IsEnabled && page.MapLogToggle.IsEnabled);
+            Assert.EndsWith("4[map results]" + Environment.NewLine, Output.ToString());
         }
 
         [Fact]
