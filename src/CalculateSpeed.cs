@@ -25,13 +25,12 @@ namespace BandWidth
 
         }
         /// <summary>
-        /// Converts bytes over milliseconds to megabits per second. The seconds are taken modulo
-        /// 60, so a 61000 ms run counts as 1 s.
+        /// Converts bytes over milliseconds to megabits per second.
         /// </summary>
         public float CalculateDownloadSpeed(long mySize,float totaltime, float latency)
         {
 			
-            float resultsize = ((mySize / (totaltime / 1000f % 60f)) - latency / 1000f) * 8;
+            float resultsize = ((mySize / (totaltime / 1000f)) - latency / 1000f) * 8;
             float resultmegabit = resultsize / 1000000;
             return resultmegabit;
            
@@ -48,14 +47,13 @@ namespace BandWidth
         }
 		
         /// <summary>
-        /// The elapsed seconds are taken modulo 60, so a value of exactly 60 s divides by zero and
-        /// gives infinity.
+        /// Converts bytes over the elapsed milliseconds to megabits per second.
         /// </summary>
         public float CalculateLiveSpeed(long mySize,double livetime)
         {
             float newtime = (float)(livetime / 1000d);
             
-            float resultsize = mySize / (newtime % 60f) * 8;
+            float resultsize = mySize / newtime * 8;
             float resultmegabit = resultsize / 1000000;
             return resultmegabit;
         }

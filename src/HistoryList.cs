@@ -49,7 +49,6 @@ namespace BandWidth
                     historyarray = (List < History >) userSettings["history"];
                     historyarray.Insert(0, tosave);
                     userSettings["history"] = historyarray;
-                    userSettings.Save();
 
                 }
                 catch (Exception)
@@ -58,8 +57,7 @@ namespace BandWidth
 
               
 
-                // Trimming happens after Save, so the persisted list can hold eleven items until
-                // the settings are next saved.
+                // The list is trimmed to ten before it is saved.
                 if (Count() > 10)
                 {
                     try
@@ -75,6 +73,7 @@ namespace BandWidth
                     {
                     }
                 }
+                userSettings.Save();
             }
             else
             {
