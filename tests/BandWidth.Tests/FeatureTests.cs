@@ -20,7 +20,7 @@ namespace BandWidth.Tests
 
             // Within 400 miles only Chicago, within 600 Atlanta too: the radius grows to 800.
             Assert.Equal(new[] { "Chicago, IL", "Atlanta, GA", "New York, NY" },
-                Main(phone).listPicker.Items.Cast<GPSLocation>().Select(s => s.Name));
+                MainPageOf(phone).listPicker.Items.Cast<GPSLocation>().Select(s => s.Name));
             phone.Run("appbar 2");
             Assert.Contains("GPS: The closest server to you is : Chicago, IL US - 0 Miles away.", Output.ToString());
         }
@@ -30,7 +30,7 @@ namespace BandWidth.Tests
         {
             Environment.SetEnvironmentVariable("PHONE_LOCATION", Chicago);
             var phone = Start(false, true);
-            MainPage page = Main(phone);
+            MainPage page = MainPageOf(phone);
 
             phone.Run("pick filesize 2");
             Assert.Contains("Notice: Using large files for testing", Output.ToString());
@@ -107,7 +107,7 @@ namespace BandWidth.Tests
             Assert.Contains("Are you sure you want to change your favorite to Atlanta, GA - USA ?", Questions.Last());
 
             phone = Start();
-            Assert.Equal(5, Main(phone).listPickerNOGPS.SelectedIndex);
+            Assert.Equal(5, MainPageOf(phone).listPickerNOGPS.SelectedIndex);
             Assert.Contains("0[remove favorite]", Output.ToString());
 
             Answer(true);
@@ -142,7 +142,7 @@ namespace BandWidth.Tests
 
             phone.Run("tap btnClearHistory");
             Assert.Empty(HistoryList.GetHistory());
-            Assert.Empty(Main(phone).lstSpeedHistory.Items);
+            Assert.Empty(MainPageOf(phone).lstSpeedHistory.Items);
         }
 
         [Fact]

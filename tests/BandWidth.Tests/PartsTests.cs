@@ -48,7 +48,7 @@ namespace BandWidth.Tests
             var phone = Start(false, false);
 
             Assert.Equal(Enumerable.Range(1, 10).Reverse().Select(i => "Server " + i), HistoryList.GetHistory().Select(h => h.Server));
-            Assert.Equal(10, Main(phone).lstSpeedHistory.Items.Count);
+            Assert.Equal(10, MainPageOf(phone).lstSpeedHistory.Items.Count);
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace BandWidth.Tests
                 answers.Enqueue(reply);
         }
 
-        protected static MainPage Main(Phone phone) => (MainPage)phone.Page;
+        protected static MainPage MainPageOf(Phone phone) => (MainPage)phone.Page;
 
         // The test server of Servers.xml, on this machine, for all tests; what it was asked, a line a request.
         protected static readonly StringWriter Requests = new StringWriter();
@@ -65,15 +65,22 @@ namespace BandWidth.Tests
                 {
                     HttpListenerContext context;
                     try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
+                    catch (Exception) { return; }
                     byte[] answer = context.Request.Url.AbsolutePath.EndsWith("latency.txt") ? Encoding.ASCII.GetBytes("ok") : body;
                     if (answer != body || delay != Timeout.Infinite)
                         new Thread(() =>
                         {
-                            Thread.Sleep(answer == body ? delay : 0);
-                            context.Response.ContentLength64 = answer.Length;
-                            context.Response.OutputStream.Write(answer);
-                            context.Response.Close();
+                            try
+                            {
+                                Thread.Sleep(answer == body ? delay : 0);
+                                context.Response.ContentLength64 = answer.Length;
+                                context.Response.OutputStream.Write(answer);
+                                context.Response.Close();
+                            }
+                            catch (Exception)
+                            {
+                                // The test, and its listener, ended first.
+                            }
                         }).Start();
                 }
             }) { IsBackground = true }.Start();

@@ -15,7 +15,7 @@ namespace BandWidth.Tests
             phone.Run("pick listPickerNOGPS 1");
             phone.Run("tap button1");
 
-            MainPage page = Main(phone);
+            MainPage page = MainPageOf(phone);
             Assert.Equal("Results", page.txtStatus.Text);
             Assert.True(double.Parse(page.txtDownload.Text) > 0 && double.Parse(page.txtUpload.Text) > 0, Output.ToString());
             Assert.True(page.button1.IsEnabled);
@@ -54,7 +54,7 @@ namespace BandWidth.Tests
             using var server = Serve("chicago", new byte[0], Timeout.Infinite);
             var phone = Start(false, false);
             phone.Run("tap button1");
-            MainPage page = Main(phone);
+            MainPage page = MainPageOf(phone);
             Assert.Equal("DOWNLOADING..", page.txtStatus.Text);
             Assert.False(page.button1.IsEnabled);
 
@@ -74,7 +74,7 @@ namespace BandWidth.Tests
 
             phone.Run("tap button1");
 
-            MainPage page = Main(phone);
+            MainPage page = MainPageOf(phone);
             Assert.Equal("Server Error..", page.txtStatus.Text);
             Assert.True(page.button1.IsEnabled);
             Assert.Empty(HistoryList.GetHistory());
@@ -89,11 +89,11 @@ namespace BandWidth.Tests
             phone.Run("tap MapLogToggle");
             phone.Run("tap button1");
             phone.Run("wait 15");
-            Assert.Equal("DOWNLOADING..", Main(phone).txtStatus.Text);
+            Assert.Equal("DOWNLOADING..", MainPageOf(phone).txtStatus.Text);
 
             phone.Run("wait 6");
 
-            MainPage page = Main(phone);
+            MainPage page = MainPageOf(phone);
             Assert.Equal("Server Timeout..", page.txtStatus.Text);
             Assert.True(page.button1.IsEnabled && page.MapLogToggle.IsEnabled);
             Assert.EndsWith("4[map results]" + Environment.NewLine, Output.ToString());
@@ -109,7 +109,7 @@ namespace BandWidth.Tests
             phone.Run("back");
 
             Assert.True(phone.Closed);
-            Assert.Equal("Ready", Main(phone).txtStatus.Text);
+            Assert.Equal("Ready", MainPageOf(phone).txtStatus.Text);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace BandWidth.Tests
 
             Assert.Equal(new[] { "Bandwidth runs under lock. Is this ok?", "Bandwidth Uses GPS. Is this ok?" }, Questions);
             Assert.Equal(IdleDetectionMode.Disabled, PhoneApplicationService.Current.ApplicationIdleDetectionMode);
-            Assert.Equal(20, Main(phone).listPickerNOGPS.Items.Count);
+            Assert.Equal(20, MainPageOf(phone).listPickerNOGPS.Items.Count);
             Assert.Contains("[Start Test]", Output.ToString());
             Assert.Contains("appbar: 0[favorite]", Output.ToString());
             phone.Run("quit");
@@ -24,7 +24,7 @@ namespace BandWidth.Tests
 
             Assert.Empty(Questions);
             Assert.Equal(IdleDetectionMode.Disabled, PhoneApplicationService.Current.ApplicationIdleDetectionMode);
-            Assert.False(Main(phone).GpsToggle.IsChecked);
+            Assert.False(MainPageOf(phone).GpsToggle.IsChecked);
         }
 
         [Fact]
