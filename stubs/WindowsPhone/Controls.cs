@@ -217,13 +217,13 @@ namespace System.Windows.Controls
             try
             {
                 Type type = XamlLoader.ClassOf(source);
-                Leave(source);
+                Leave();
                 page = (Page)Activator.CreateInstance(type);
             }
             catch (Exception e)
             {
                 Exception error = e is Reflection.TargetInvocationException ? e.InnerException : e;
-                var failed = new Navigation.NavigationFailedEventArgs(source, error);
+                var failed = new Navigation.NavigationFailedEventArgs();
                 NavigationFailed?.Invoke(this, failed);
                 if (failed.Handled)
                     return false;
@@ -232,27 +232,27 @@ namespace System.Windows.Controls
             }
             if (Content is Page from)
                 backStack.Push(from);
-            Show(page, source);
+            Show(page);
             return true;
         }
 
         // Back to the previous page; on the first page, the page is left and the app ends (false).
         internal bool GoBack()
         {
-            Leave(null);
+            Leave();
             if (backStack.Count == 0)
                 return false;
-            Show(backStack.Pop(), null);
+            Show(backStack.Pop());
             return true;
         }
 
-        void Leave(Uri to) => (Content as Page)?.OnNavigatingFrom(new Navigation.NavigatingCancelEventArgs(to));
+        void Leave() => (Content as Page)?.OnNavigatingFrom(new Navigation.NavigatingCancelEventArgs());
 
-        void Show(Page page, Uri source)
+        void Show(Page page)
         {
             Content = page;
             page.NavigationService = new Navigation.NavigationService(this);
-            var e = new Navigation.NavigationEventArgs(source, page);
+            var e = new Navigation.NavigationEventArgs();
             page.OnNavigatedTo(e);
             Navigated?.Invoke(this, e);
             // The templates are applied once the page is first laid out.
@@ -381,24 +381,11 @@ namespace System.Windows.Navigation
         public bool Navigate(Uri source) => frame.Navigate(source);
     }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        internal NavigationEventArgs(Uri uri, object content) { Uri = uri; Content = content; }
-        public Uri Uri { get; }
-        public object Content { get; }
-    }
-
-    public class NavigatingCancelEventArgs : EventArgs
-    {
-        internal NavigatingCancelEventArgs(Uri uri) { Uri = uri; }
-        public Uri Uri { get; }
-    }
+    public class NavigationEventArgs : EventArgs { }
+    public class NavigatingCancelEventArgs : EventArgs { }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception) { Uri = uri; Exception = exception; }
-        public Uri Uri { get; }
-        public Exception Exception { get; }
         public bool Handled { get; set; }
     }
 }
