@@ -12,7 +12,6 @@ namespace System.Windows.Threading
 
         readonly Queue<Action> queue = new Queue<Action>();
         readonly List<DispatcherTimer> timers = new List<DispatcherTimer>();
-        readonly Thread thread = Thread.CurrentThread;
         readonly SynchronizationContext context;
         int operations;
 
@@ -25,8 +24,6 @@ namespace System.Windows.Threading
             Current = new Dispatcher();
             SynchronizationContext.SetSynchronizationContext(Current.context);
         }
-
-        public bool CheckAccess() => Thread.CurrentThread == thread;
 
         public void BeginInvoke(Action a)
         {
