@@ -73,13 +73,19 @@ if (userSettings.Contains("favorite"))
 Favorite _favorite = userSettings["favorite"] as Favorite; // ...get the value...
 if (_favorite != null && _favorite.gps)
 {
-listPicker.SelectedIndex = _favorite.index;
+// The stored server is selected where the list holds it: the list's order and length change with
+// the phone's location and the distance setting, and it is empty while GPS is off.
+GPSLocation server = listPicker.Items.Cast<GPSLocation>().FirstOrDefault(s => _favorite.server2 != null && s.Name == _favorite.server2.Name);
+if (server != null)
+listPicker.SelectedItem = server;
 // Menu item 0 (remove favorite) is enabled only while a favorite is stored.
 ApplicationBarMenuItem b0 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
 b0.IsEnabled = true;
 }
 else if (_favorite != null && _favorite.gps == false)
 {
+// The fixed list is empty while GPS is on.
+if (_favorite.index < listPickerNOGPS.Items.Count)
 listPickerNOGPS.SelectedIndex = _favorite.index;
 ApplicationBarMenuItem b0 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
 b0.IsEnabled = true;
@@ -122,6 +128,9 @@ c = new SpeedClient(button1, p, listPickerNOGPS, lstSpeedHistory, filesize, numb
 
 private void _Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 {
+// A scan that failed, as one before the first location fix, leaves the list as it is.
+if (e.Error != null)
+return;
 IEnumerable result = e.Result as IEnumerable;
 MyServersNoBind = new ObservableCollection<GPSLocation>();
 if (result != null)
@@ -138,9 +147,10 @@ Dispatcher.BeginInvoke(() =>
 {
 listPicker.FullModeHeader = "Within " + MAX_DISTANCE + " Miles of you.";
 listPicker.ItemsSource = ServerSort;
+// A scan that found no server within the radius gives an empty list, with nothing to select.
+if (ServerSort.Count > 0)
 listPicker.SelectedIndex = 0;
-// The favorite is restored after the list is bound. It is stored as an index, so it only matches
-// while the list order stays the same.
+// The favorite is restored after the list is bound.
 CheckFavorite();
 });
 }
@@ -233,7 +243,7 @@ if (listPicker.SelectedItem != null && listPicker.SelectedItem.ToString() != "")
 if (rungps && runmaplog)
 {
 
-// Stays disabled until the location watcher starts the test or the test is cancelled.
+// Stays disabled until the location watcher starts the test or finds no location.
 button1.IsEnabled = false;
 GetLocation();
 }
@@ -342,9 +352,11 @@ case GeoPositionStatus.Disabled:
 MessageBox.Show("You need to enable GPS Location in Windows Phone before using this feature.", "Notice", MessageBoxButton.OK);
 GpsToggle.IsChecked = false;
 watcher2.Stop();
+button1.IsEnabled = true;
 break;
 case GeoPositionStatus.NoData:
 MessageBox.Show("Location Service is having trouble finding you", "Notice", MessageBoxButton.OK);
+button1.IsEnabled = true;
 break;
 
 case GeoPositionStatus.Ready:
@@ -552,8 +564,8 @@ b0.IsEnabled = true;
 }
 private void SaveFavoriteGPS()
 {
-int b = listPicker.SelectedIndex;
-Favorite _favorite = new Favorite(b, true);
+// The server itself is stored, since the list's order changes with the phone's location.
+Favorite _favorite = new Favorite((GPSLocation)listPicker.SelectedItem, true);
 if (userSettings.Contains("favorite"))
 {
 userSettings["favorite"] = _favorite;

@@ -82,6 +82,7 @@ namespace BandWidth
         private WebClient uploadClient3;
         private WebClient uploadClient4;
         private WebClient uploadClient5;
+        private WebClient latencyClient;
 
         private DispatcherTimer timer;
         public static CalculateSpeed myspeed;
@@ -138,7 +139,7 @@ namespace BandWidth
         /// </summary>
         public void GetLatency()
         {
-            WebClient client = new WebClient();
+            WebClient client = latencyClient = new WebClient();
 
 
             // Every control changed here must be restored on each way a run can end:
@@ -161,6 +162,9 @@ namespace BandWidth
 
             client.DownloadStringCompleted += (s, e) =>   
             {
+                // Cancel cancels the latency request, and a cancelled run goes no further.
+                if (e.Cancelled)
+                    return;
                 DateTime Stop = System.DateTime.Now;
 
                 // The latency is the round trip of one small string request, in whole
@@ -168,8 +172,7 @@ namespace BandWidth
                 LatencyTime = (int)(Stop - Start_Latency).TotalMilliseconds;
                 this.Latency = LatencyTime;
                 // The download phase is chained from the latency reply. If the latency request
-                // fails, its completion handler never calls DownloadData and the test goes no
-                // further.
+                // fails, the downloads still start, and their errors end the test.
                 DownloadData();
 
             };
@@ -608,8 +611,10 @@ namespace BandWidth
 
 
             // A cancelled upload does not decrement the counter, so a cancel cannot trigger
-            // AllUploadsComplete.
-            if (!e.Cancelled)
+            // AllUploadsComplete; a failed one ends the run as a server error.
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null) notify.Notify();
@@ -636,7 +641,9 @@ namespace BandWidth
             }
 
 
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null) notify.Notify();
@@ -662,7 +669,9 @@ namespace BandWidth
             }
 
 
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null) notify.Notify();
@@ -689,7 +698,9 @@ namespace BandWidth
             }
 
 
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null) notify.Notify();
@@ -716,7 +727,9 @@ namespace BandWidth
             }
 
 
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null) notify.Notify();
@@ -837,9 +850,11 @@ namespace BandWidth
 
         void downloadClient4_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            // Only successful or failed completions count toward the four downloads; cancellation
-            // leaves the counter untouched.
-            if (!e.Cancelled)
+            // Only successful completions count toward the four downloads; a failed one ends the
+            // run as a server error, and cancellation leaves the counter untouched.
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null)
@@ -855,7 +870,9 @@ namespace BandWidth
 
         void downloadClient3_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null)
@@ -871,7 +888,9 @@ namespace BandWidth
 
         void downloadClient2_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null)
@@ -890,7 +909,9 @@ namespace BandWidth
 
         void downloadClient1_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (e.Error != null)
+                CancelError();
+            else if (!e.Cancelled)
             {
                 NotifyOnZero notify = e.UserState as NotifyOnZero;
                 if (notify != null)
@@ -1108,8 +1129,8 @@ namespace BandWidth
         }
 
         /// <summary>
-        /// Aborts a run after a server error reported by a download handler. It releases the
-        /// clients and zeroes the displayed figures.
+        /// Aborts a run after a server error reported by a download or upload handler. It releases
+        /// the clients and zeroes the displayed figures.
         /// </summary>
         public void CancelError()
         {
@@ -1211,12 +1232,11 @@ namespace BandWidth
             setfavoritebutton.IsEnabled = true;
             togglegps.IsEnabled = true;
             timer.Stop();
-            // Unlike the other end-of-run paths, the map controls are disabled here whenever the
-            // map toggle is checked.
-            if (maptoggle.IsChecked == true)
+            // As after a cancel or a finished test, the map controls come back while GPS is on.
+            if (togglegps.IsChecked == true)
             {
-                maptoggle.IsEnabled = false;
-                mapresult.IsEnabled = false;
+                maptoggle.IsEnabled = true;
+                mapresult.IsEnabled = maptoggle.IsChecked == true;
             }
             btnclearhistory.IsEnabled = true;
             btnWirelessSettings.IsEnabled = true;
@@ -1229,6 +1249,7 @@ namespace BandWidth
             {
                 removefavmenu.IsEnabled = false;
             }
+            cancelbutton.IsEnabled = false;
         }
 
         public void ClearAll()
@@ -1262,6 +1283,8 @@ namespace BandWidth
         {
 
             this.Status = "Cancelling..";
+            if (latencyClient != null)
+                latencyClient.CancelAsync();
             if (downloadClient1 != null && downloadClient1.IsBusy)
             {
                 downloadClient1.DownloadStringCompleted -= downloadClient1_DownloadStringCompleted;
@@ -1350,7 +1373,9 @@ namespace BandWidth
             this.TotalTime = 0;
             this.TotalTime = 0;
             this.TotalTime = 0;
-            timer.Stop();
+            // Before the first run's downloads there is no timer yet.
+            if (timer != null)
+                timer.Stop();
             this.Status = "Ready";
             this.Status = "Ready";
             this.Status = "Ready";

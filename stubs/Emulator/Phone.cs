@@ -75,7 +75,7 @@ namespace Emulator
                 case "tap":
                     Tap(named, n);
                     break;
-                case "pick" when named is ListPicker picker && Usable(picker):
+                case "pick" when named is ListPicker picker && Usable(picker) && n < picker.Items.Count:
                     picker.SelectedIndex = n;
                     break;
                 case "hold" when named is ItemsControl list:

@@ -38,8 +38,10 @@ namespace System.ComponentModel
 
     public class RunWorkerCompletedEventArgs : AsyncCompletedEventArgs
     {
-        public RunWorkerCompletedEventArgs(object result, Exception error, bool cancelled) : base(error, cancelled, null) { Result = result; }
-        public object Result { get; }
+        readonly object result;
+        public RunWorkerCompletedEventArgs(object result, Exception error, bool cancelled) : base(error, cancelled, null) { this.result = result; }
+        // As the phone's: the result of a worker that failed throws its error.
+        public object Result => Error == null ? result : throw new System.Reflection.TargetInvocationException(Error);
     }
 
     public class BackgroundWorker

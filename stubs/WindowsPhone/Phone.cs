@@ -23,7 +23,7 @@ namespace Microsoft.Phone.Controls
     public class GestureEventArgs : EventArgs { }
 
     // As the phone toolkit's: with items and nothing selected it selects item 0, without items -1;
-    // every change of selection raises SelectionChanged.
+    // every change of selection raises SelectionChanged; an index past its items throws.
     public class ListPicker : ItemsControl
     {
         int selectedIndex = -1;
@@ -40,8 +40,9 @@ namespace Microsoft.Phone.Controls
             get { return selectedIndex; }
             set
             {
-                if (value >= -1 && value < Items.Count)
-                    Select(value);
+                if (value < -1 || value >= Items.Count)
+                    throw new InvalidOperationException("SelectedIndex " + value + " is not an index of the items.");
+                Select(value);
             }
         }
 

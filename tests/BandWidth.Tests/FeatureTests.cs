@@ -23,6 +23,20 @@ namespace BandWidth.Tests
                 MainPageOf(phone).listPicker.Items.Cast<GPSLocation>().Select(s => s.Name));
             phone.Run("appbar 2");
             Assert.Contains("GPS: The closest server to you is : Chicago, IL US - 0 Miles away.", Output.ToString());
+
+            // Over the Pacific the first scans find no server at all.
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", "0,-150");
+            Assert.Equal("San Francisco, CA", ((GPSLocation)MainPageOf(Start()).listPicker.SelectedItem).Name);
+        }
+
+        [Fact]
+        public void DistanceChosenBeforeAnyLocationFixLeavesTheListEmpty()
+        {
+            var phone = Start(false, true);
+
+            phone.Run("pick numberofservers 1");
+
+            Assert.Empty(MainPageOf(phone).listPicker.Items);
         }
 
         [Fact]
@@ -62,6 +76,11 @@ namespace BandWidth.Tests
             phone.Run("tap button1");
 
             Assert.Equal(new GeoCoordinate(41.9, -87.7), HistoryList.GetHistory().Single().Location);
+
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", null);
+            phone.Run("tap button1");
+            Assert.Contains("Notice: You need to enable GPS Location", Output.ToString());
+            Assert.True(MainPageOf(phone).button1.IsEnabled);
         }
 
         [Fact]
@@ -110,6 +129,13 @@ namespace BandWidth.Tests
             Assert.Equal(5, MainPageOf(phone).listPickerNOGPS.SelectedIndex);
             Assert.Contains("0[remove favorite]", Output.ToString());
 
+            // Started with GPS on, the favorite of the fixed list is selected once GPS is off.
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", Chicago);
+            phone.Run("tap GpsToggle");
+            phone = Start();
+            phone.Run("tap GpsToggle");
+            Assert.Equal(5, MainPageOf(phone).listPickerNOGPS.SelectedIndex);
+
             Answer(true);
             phone.Run("menu 0");
             Assert.False(IsolatedStorageSettings.ApplicationSettings.Contains("favorite"));
@@ -127,6 +153,25 @@ namespace BandWidth.Tests
 
             Assert.Contains("Notice: You can only select a favorite server within 400 miles of you.", Output.ToString());
             Assert.False(IsolatedStorageSettings.ApplicationSettings.Contains("favorite"));
+        }
+
+        [Fact]
+        public void FavoriteWithGpsIsTheSameServerAfterAMoveAndIsKeptWithGpsOff()
+        {
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", "51.5074,-0.1278");
+            var phone = Start(false, true);
+            phone.Run("pick listPicker 1");
+            Answer(true);
+            phone.Run("appbar 0");
+
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", "53.4808,-2.2426");
+            phone = Start();
+            Assert.Equal("Manchester", ((GPSLocation)MainPageOf(phone).listPicker.SelectedItem).Name);
+
+            phone.Run("tap GpsToggle");
+            Start();
+            Assert.DoesNotContain("Corrupted", Output.ToString());
+            Assert.True(IsolatedStorageSettings.ApplicationSettings.Contains("favorite"));
         }
 
         [Fact]

@@ -52,9 +52,10 @@ namespace BandWidth.Tests
 
         static PhoneTest() => SpeedTestServer.Server.Start(8080, TextWriter.Synchronized(Requests));
 
-        // A server of the test's own in place of the test server's city folder: answers latency.txt,
-        // and the rest with the body given after the delay given (never, with Timeout.Infinite).
-        protected static HttpListener Serve(string folder, byte[] body, int delay)
+        // A server of the test's own in place of the test server's city folder: answers latency.txt
+        // after the latency delay, and the rest with the status and body given after the delay given
+        // (never, with Timeout.Infinite).
+        protected static HttpListener Serve(string folder, byte[] body, int delay, int latencyDelay = 0, int status = 200)
         {
             var listener = new HttpListener();
             listener.Prefixes.Add("http://localhost:8080/" + folder + "/");
@@ -72,7 +73,8 @@ namespace BandWidth.Tests
                         {
                             try
                             {
-                                Thread.Sleep(answer == body ? delay : 0);
+                                Thread.Sleep(answer == body ? delay : latencyDelay);
+                                context.Response.StatusCode = answer == body ? status : 200;
                                 context.Response.ContentLength64 = answer.Length;
                                 context.Response.OutputStream.Write(answer);
                                 context.Response.Close();

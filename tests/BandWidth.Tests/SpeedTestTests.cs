@@ -67,16 +67,36 @@ namespace BandWidth.Tests
         }
 
         [Fact]
-        public void ServerAnsweringUnder1000BytesGivesServerError()
+        public void CancelWhileTheLatencyIsAwaitedEndsTheTestThere()
         {
-            using var server = Serve("chicago", Encoding.ASCII.GetBytes("error page"), 200);
+            using var server = Serve("chicago", new byte[2000], 0, 7000);
             var phone = Start(false, false);
-
             phone.Run("tap button1");
 
+            phone.Run("appbar 1");
+            phone.Run("wait 4");
+
             MainPage page = MainPageOf(phone);
-            Assert.Equal("Server Error..", page.txtStatus.Text);
+            Assert.Equal("Ready", page.txtStatus.Text);
             Assert.True(page.button1.IsEnabled);
+            Assert.Empty(HistoryList.GetHistory());
+        }
+
+        [Fact]
+        public void ServerAnsweringUnder1000BytesOrWithAnErrorGivesServerError()
+        {
+            var phone = Start(false, false);
+            // A short reply, then an error status to the downloads, then one to the uploads alone.
+            foreach (var (folder, body, status) in new[] { ("chicago", Encoding.ASCII.GetBytes("error page"), 200), ("chicago", new byte[2000], 500), ("chicago/upload.php", new byte[2000], 500) })
+            {
+                using var server = Serve(folder, body, 200, 0, status);
+
+                phone.Run("tap button1");
+
+                MainPage page = MainPageOf(phone);
+                Assert.Equal("Server Error..", page.txtStatus.Text);
+                Assert.True(page.button1.IsEnabled);
+            }
             Assert.Empty(HistoryList.GetHistory());
         }
 
