@@ -51,10 +51,18 @@ namespace BandWidth.Tests
         [Fact]
         public void CancelReturnsToReadyWithTheFiguresZeroed()
         {
-            using var server = Serve("chicago", new byte[0], Timeout.Infinite);
+            using var server = Serve("chicago", new byte[0], Timeout.Infinite, 7000);
             var phone = Start(false, false);
-            phone.Run("tap button1");
             MainPage page = MainPageOf(phone);
+            // Cancelled while the latency is awaited, the test goes no further when its reply is due.
+            phone.Run("tap button1");
+            phone.Run("appbar 1");
+            phone.Run("wait 4");
+            Assert.Equal("Ready", page.txtStatus.Text);
+            Assert.True(page.button1.IsEnabled);
+
+            phone.Run("tap button1");
+            phone.Run("wait 3");
             Assert.Equal("DOWNLOADING..", page.txtStatus.Text);
             Assert.False(page.button1.IsEnabled);
 
@@ -63,22 +71,6 @@ namespace BandWidth.Tests
             Assert.Equal("Ready", page.txtStatus.Text);
             Assert.Equal("0", page.txtLatency.Text);
             Assert.True(page.button1.IsEnabled && page.GpsToggle.IsEnabled);
-            Assert.Empty(HistoryList.GetHistory());
-        }
-
-        [Fact]
-        public void CancelWhileTheLatencyIsAwaitedEndsTheTestThere()
-        {
-            using var server = Serve("chicago", new byte[2000], 0, 7000);
-            var phone = Start(false, false);
-            phone.Run("tap button1");
-
-            phone.Run("appbar 1");
-            phone.Run("wait 4");
-
-            MainPage page = MainPageOf(phone);
-            Assert.Equal("Ready", page.txtStatus.Text);
-            Assert.True(page.button1.IsEnabled);
             Assert.Empty(HistoryList.GetHistory());
         }
 
