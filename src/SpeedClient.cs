@@ -46,9 +46,9 @@ namespace BandWidth
         private int _Latency;
         private string _Status;
         private List<History> _History;
-        private int _DownloadAverageProgress;
-        private long _DownloadBytesReceived;
-        private long _UploadedBytesSent;
+        private int _AverageProgress;
+        private long _LiveDownloadedBytesReceived;
+        private long _LiveUploadedBytesSent;
 
         private WebClient downloadClient1;
         private WebClient downloadClient2;
@@ -1451,13 +1451,13 @@ namespace BandWidth
         /// </summary>
         public int AverageProgress
         {
-            get { return _DownloadAverageProgress; }
+            get { return _AverageProgress; }
             set
             {
-                if (_DownloadAverageProgress == value)
+                if (_AverageProgress == value)
                     return;
 
-                _DownloadAverageProgress = value;
+                _AverageProgress = value;
                 RaisePropertyChanged("AverageProgress");
             }
         }
@@ -1468,20 +1468,20 @@ namespace BandWidth
         /// </summary>
         public long LiveDownloadedBytesReceived
         {
-            get { return _DownloadBytesReceived; }
+            get { return _LiveDownloadedBytesReceived; }
             set
             {
-                _DownloadBytesReceived = value;
+                _LiveDownloadedBytesReceived = value;
                 RaisePropertyChanged("LiveDownloadedBytesReceived");
             }
         }
 
         public long LiveUploadedBytesSent
         {
-            get { return _UploadedBytesSent; }
+            get { return _LiveUploadedBytesSent; }
             set
             {
-                _UploadedBytesSent = value;
+                _LiveUploadedBytesSent = value;
                 RaisePropertyChanged("LiveUploadedBytesSent");
             }
         }
