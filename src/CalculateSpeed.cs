@@ -40,7 +40,7 @@ namespace BandWidth
 			
             // Bytes per second times 8, divided by one million; e.g. 1,000,000 bytes in 2 s gives
             // 4. AllUploadsComplete passes the upload's time in seconds.
-            float resultPre = mySize / (float)totaltime * 8;
+            float resultPre = mySize / totaltime * 8;
             float resultClean = resultPre / 1000000;
             return resultClean;
            

@@ -171,7 +171,7 @@ var GPS = new List<GPSLocation>();
 
 foreach (var node in nodes)
 {
-GeoCoordinate myLocation = new GeoCoordinate((double)(Double)node.Lat, (double)(Double)node.Long);
+GeoCoordinate myLocation = new GeoCoordinate((double)node.Lat, (double)node.Long);
 
 // GetDistanceTo returns metres, and dividing by metres per mile gives miles. For example, 643,738
 // m / 1609.344 ≈ 400 miles.
