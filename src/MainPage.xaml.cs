@@ -893,12 +893,10 @@ lstSpeedHistory.ItemsSource = HistoryList.GetHistory();
 private void checktheme() //background,lblPercentcomplete,textBlock3,txrRed,textBlock9
 {
 
-Color bla = Color.FromArgb(255, 0, 0, 0);
-Color wht = Color.FromArgb(255, 255, 255, 255);
 var _color = Application.Current.Resources["PhoneBackgroundBrush"] as SolidColorBrush;
 // A white background brush means the light theme. Texts over the accent rectangles are set to
 // white so they stay readable.
-if (_color != null && _color.Color == wht)
+if (_color != null && _color.Color == Colors.White)
 {
 
 
