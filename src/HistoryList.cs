@@ -65,8 +65,7 @@ namespace BandWidth
                         // Drops from the end, which holds the oldest results, until ten remain.
                         while (historyarray.Count > 10)
                         {
-                            int c = (historyarray.Count - 1);
-                            historyarray.RemoveAt(c);
+                            historyarray.RemoveAt(historyarray.Count - 1);
                         }
                     }
                     catch (Exception)

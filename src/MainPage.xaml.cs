@@ -121,8 +121,7 @@ c = new SpeedClient(button1, listPicker, listPickerNOGPS, lstSpeedHistory, files
 }
 else
 {
-ListPicker p = null;
-c = new SpeedClient(button1, p, listPickerNOGPS, lstSpeedHistory, filesize, numberofservers, b1, b2, b0, GpsToggle, btnClearHistory, mi0, mi1, mi4, MapLogToggle, runmaplog, btnWirelessSettings);
+c = new SpeedClient(button1, null, listPickerNOGPS, lstSpeedHistory, filesize, numberofservers, b1, b2, b0, GpsToggle, btnClearHistory, mi0, mi1, mi4, MapLogToggle, runmaplog, btnWirelessSettings);
 }
 }
 
@@ -546,9 +545,8 @@ MessageBox.Show("Please Select a server first", "Notice", MessageBoxButton.OK);
 }
 private void SaveFavoriteNOGPS()
 {
-int b = listPickerNOGPS.SelectedIndex;
 // Only the picker index and the GPS flag are stored, not the server name.
-Favorite _favorite = new Favorite(b, false);
+Favorite _favorite = new Favorite(listPickerNOGPS.SelectedIndex, false);
 if (userSettings.Contains("favorite"))
 {
 userSettings["favorite"] = _favorite;

@@ -121,8 +121,7 @@ namespace BandWidth
             this.runmaplogging = runmaplogging;
             // myspeed is static, so every SpeedClient instance shares one calculator.
             myspeed = new CalculateSpeed();
-            var hist = HistoryList.GetHistory();
-            this.lstHistory.ItemsSource = hist;
+            this.lstHistory.ItemsSource = HistoryList.GetHistory();
 
         }
         public SpeedClient()
@@ -245,8 +244,7 @@ namespace BandWidth
         {
             // Reading the interface type can block, so it runs on a background thread. The result
             // is passed back through e.Result to the completed handler.
-            Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType iName = Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType;
-            e.Result = iName;
+            e.Result = Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType;
 
         }
 
@@ -757,14 +755,12 @@ namespace BandWidth
             // upload, while tSpanUp covers the upload alone.
             TimeSpan tSpan = Stop - Start;
 
-            float doubleUp = (float)tSpanUp.TotalSeconds;
-
             this.TotalTime = tSpan.TotalSeconds;
 
             // Total bytes sent is five copies of the payload string, since every upload client
             // posts the same large string. Its Length counts characters, which matches bytes only
             // for single-byte content.
-            this.LiveUploadSpeed = myspeed.CalculateUploadSpeed(large.Length*5, doubleUp,1);
+            this.LiveUploadSpeed = myspeed.CalculateUploadSpeed(large.Length*5, (float)tSpanUp.TotalSeconds,1);
 
             this.UpOrDownSpeed = this.LiveUploadSpeed;
             Status = "Results";
@@ -834,11 +830,6 @@ namespace BandWidth
 
         public void AllDownloadsComplete()
         {
-            System.DateTime Stop = System.DateTime.Now;
-            TimeSpan tSpan = Stop - Start;
-
-            Double x = tSpan.TotalMilliseconds;
-
             // Busy-waits on the UI thread for about 200 ms before the upload starts. The screen
             // does not redraw during the pause.
             PauseForMilliSeconds(200);
