@@ -502,20 +502,20 @@ if (listPicker.Visibility == Visibility.Visible)
 {
 if (listPicker.SelectedItem != null && listPicker.SelectedItem.ToString() != "")
 {
-GPSLocation _localtionName = listPicker.SelectedItem as GPSLocation;
+GPSLocation _location = listPicker.SelectedItem as GPSLocation;
 // The favorite limit is a fixed 400 miles, whatever distance setting is chosen.
-if (_localtionName != null && _localtionName.Distance > 400)
+if (_location != null && _location.Distance > 400)
 {
 MessageBox.Show("You can only select a favorite server within 400 miles of you.", "Notice", MessageBoxButton.OK);
 return;
 }
 
 
-if (_localtionName != null)
+if (_location != null)
 {
 
 
-MessageBoxResult result = MessageBox.Show("Are you sure you want to change your favorite to " + _localtionName.Name + " ?", "Confirmation", MessageBoxButton.OKCancel);
+MessageBoxResult result = MessageBox.Show("Are you sure you want to change your favorite to " + _location.Name + " ?", "Confirmation", MessageBoxButton.OKCancel);
 if (result == MessageBoxResult.OK)
 {
 SaveFavoriteGPS();
@@ -757,10 +757,10 @@ CheckFavorite();
 else
 {
 GpsToggle.IsChecked = false;
-ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+ApplicationBarMenuItem mi4 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+mi4.IsEnabled = false;
+ApplicationBarIconButton b2 = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
 b2.IsEnabled = false;
-ApplicationBarIconButton b0 = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
-b0.IsEnabled = false;
 rungps = false;
 listPickerNOGPS.Visibility = Visibility.Visible;
 listPicker.Visibility = Visibility.Collapsed;
@@ -776,8 +776,8 @@ userSettings.Add("gps", rungps);
 // Map results stay unavailable unless map logging is both enabled and on.
 if (MapLogToggle.IsEnabled == false || MapLogToggle.IsChecked == false)
 {
-ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
-b2.IsEnabled = false;
+ApplicationBarMenuItem mi4 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+mi4.IsEnabled = false;
 }
 userSettings.Save();
 }
@@ -788,8 +788,8 @@ if (!rungps && listPickerNOGPS.Items.Count > 0)
 string servername = listPickerNOGPS.SelectedItem.ToString();
 // The display text "City - CC" is split on '-' and the part before it is trimmed. For example,
 // "London - UK" becomes "London", which is matched against the start of the server name.
-var b = servername.Split('-');
-string finalserver = b[0];
+var parts = servername.Split('-');
+string finalserver = parts[0];
 var servers = from x in doc.Descendants("server").OrderBy(x => (string)x.Attribute("countrycode"))
 where x.Attribute("name").Value.StartsWith(finalserver.Trim())
 select new
@@ -844,10 +844,10 @@ userSettings["gps"] = rungps;
 userSettings.Save();
 
 ClientInitialize();
-ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+ApplicationBarMenuItem mi4 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+mi4.IsEnabled = false;
+ApplicationBarIconButton b2 = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
 b2.IsEnabled = false;
-ApplicationBarIconButton b0 = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
-b0.IsEnabled = false;
 GpsToggle.Content = "Off";
 
 // Map logging needs location, so it is switched off together with GPS.
@@ -932,8 +932,8 @@ if (e.OriginalSource != null)
 runmaplog = true;
 userSettings["runmaplog"] = runmaplog;
 
-ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
-b2.IsEnabled = true;
+ApplicationBarMenuItem mi4 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+mi4.IsEnabled = true;
 
 }
 }
@@ -944,8 +944,8 @@ if (e.OriginalSource != null)
 runmaplog = false;
 userSettings["runmaplog"] = runmaplog;
 
-ApplicationBarMenuItem b2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
-b2.IsEnabled = false;
+ApplicationBarMenuItem mi4 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[4];
+mi4.IsEnabled = false;
 }
 }
 

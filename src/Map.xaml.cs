@@ -77,20 +77,20 @@ namespace BandWidth
 
             // Keeps only the newest non-null result for each distinct location. Results with a
             // null Location form their own group and are skipped by the null check below.
-            var a = (from res in results
+            var newest = (from res in results
                      where res != null
                      group res by res.Location into res2
                      select res2.OrderByDescending(o => o.Date).First());
             // Ranks places by combined download and upload speed, so the fastest place gets the
             // brightest red and later ones get darker.
-            var b = a.OrderByDescending(res2 => res2.DownloadSpeed + res2.UploadSpeed);
+            var ranked = newest.OrderByDescending(res2 => res2.DownloadSpeed + res2.UploadSpeed);
 
             // Shade steps down 25 per pin from a start of 25.5 per place, capped at 255. With 4
             // places it starts at 102 (from 4 * 25.5), then 77, 52 and 27; from the eleventh pin
             // on it stays 0.
-            var maxvalue = (byte)Math.Min(b.Count() * 25.5, 255);
+            var maxvalue = (byte)Math.Min(ranked.Count() * 25.5, 255);
 
-            foreach (var res in b)
+            foreach (var res in ranked)
             {
                 if (res.Location != null)
                 {
